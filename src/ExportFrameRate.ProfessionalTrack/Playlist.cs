@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Xml;
+
+namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
+{
+    internal class Playlist
+    {
+        private XmlNode _xmlNode;
+
+        //Black
+        private XmlNode _blackLengthXml;
+
+        #region 初始属性
+        public string Id { get; private set; }
+
+        public int BlackLength { get; private set; }
+
+        public int NewBlackLength { get => NewBeginTime - NewRepeatIn; }
+
+        public int BeginTime { get => BlackLength + RepeatIn; }
+        #endregion
+
+        #region 转换属性
+        public int NewBeginTime { get; private set; }
+        #endregion
+
+        #region 子元素
+        private List<PlaylistEntry> _lstEntrys = new List<PlaylistEntry>();
+        #endregion
+
+        #region Repeat关键帧
+        /// <summary>
+        /// Producer
+        /// </summary>
+        public string Producer => _lstEntrys.First().Producer;
+        /// <summary>
+        /// 开始帧
+        /// </summary>
+        public int RepeatIn => _lstEntrys.First().Repeat;
+        /// <summary>
+        /// 结束帧
+        /// </summary>
+        public int RepeatOut => _lstEntrys.Last().Repeat;
+
+        /// <summary>
+        /// 转换后开始帧
+        /// </summary>
+        public int NewRepeatIn => _lstEntrys.First().NewRepeat;
+        /// <summary>
+        /// 转换后结束帧
+        /// </summary>
+        public int NewRepeatOut => _lstEntrys.Last().NewRepeat;
+        #endregion
+
+        public Playlist(XmlNode node)
+        {
+            _xmlNode = node;
+            Analysis();
+        }
+
+        #region 基础实现
+        /// <summary>
+        /// 节点解析
+        /// </summary>
+        private void Analysis()
+        {
+            Id = _xmlNode.Attributes["id"].Value;
+            for (int i = 0; i < _xmlNode.ChildNodes.Count; i++)
+            {
+                XmlNode childNode = _xmlNode.ChildNodes[i];
+                if (childNode.Name == "blank")
+                {
+                    _blackLengthXml = childNode;
+                    if (int.TryParse(childNode.Attributes["length"].Value, out int length))
+                    {
+                        BlackLength = length;
+                    }
+                }
+                else if (childNode.Name == "entry")
+                {
+                    _lstEntrys.Add(new PlaylistEntry(childNode));
+                }
+            }
+        }
+
+        /// <summary>
+        /// 帧率转换
+        /// </summary>
+        /// <param name="newBeginTime">新开始帧</param>
+        /// <param name="producer">绑定producer服务</param>
+        /// <param name="rate">帧率比值</param>
+        /// <param name="document">xml管理</param>
+        public void Convert(int newBeginTime, Producer producer, decimal rate, XmlDocument document)
+        {
+            this.NewBeginTime = newBeginTime;
+            {
+                if (_lstEntrys.Count == 1)
+                {
+                    _lstEntrys[0].Convert(producer.NewInVal, producer.NewOutVal, rate);
+                }
+                else if (_lstEntrys.First().Repeat != 0 || _lstEntrys.Last().Repeat != 0)
+                {
+                    if (_lstEntrys.Count == 2)
+                    {
+                        PlaylistEntry first = _lstEntrys[0];
+                        PlaylistEntry last = _lstEntrys[1];
+                        if (first.Repeat != 0)
+                        {
+                            first.Convert(producer.NewInVal, producer.NewInVal, rate);
+                        }
+                        else
+                        {
+                            first.Convert(producer.NewInVal, producer.NewOutVal, rate);
+                        }
+                        if (last.Repeat != 0)
+                        {
+                            last.Convert(producer.NewOutVal, producer.NewOutVal, rate);
+                        }
+                        else
+                        {
+                            last.Convert(producer.NewInVal, producer.NewOutVal, rate);
+                        }
+                    }
+                    else if (_lstEntrys.Count == 3)
+                    {
+                        PlaylistEntry first = _lstEntrys[0];
+                        PlaylistEntry middle = _lstEntrys[1];
+                        PlaylistEntry last = _lstEntrys[2];
+
+                        first.Convert(producer.NewInVal, producer.NewInVal, rate);
+                        middle.Convert(producer.NewInVal, producer.NewOutVal, rate);
+                        last.Convert(producer.NewOutVal, producer.NewOutVal, rate);
+                    }
+                }
+                else
+                {
+                    SetAnimationEntry(producer, rate, document);
+                }
+            }
+            if (_blackLengthXml != null && _blackLengthXml.Attributes["length"] != null)
+            {
+                _blackLengthXml.Attributes["length"].Value = NewBlackLength.ToString();
+            }
+        }
+
+        private void SetAnimationEntry(Producer producer, decimal rate, XmlDocument document)
+        {
+            //被移除
+            foreach (PlaylistEntry curEntry in _lstEntrys)
+            {
+                _xmlNode.RemoveChild(curEntry.XmlNode);
+            }
+            //增加Entry
+            string prodId = producer.Id;
+            int newMaxLen = producer.NewSrcLength - 1;
+            int loopCount = producer.NewDuration / newMaxLen;
+            int cumulateDuration = 0;
+            for (int i = 0; i < loopCount; i++)
+            {
+                XmlElement newEntry = document.CreateElement("entry");
+                newEntry.SetAttribute("producer", prodId);
+                newEntry.SetAttribute("in", "0");
+                newEntry.SetAttribute("out", newMaxLen.ToString());
+
+                cumulateDuration += newMaxLen;
+                //处理最后一个点
+                if (i != loopCount - 1)
+                {
+                    cumulateDuration++;
+                }
+                _xmlNode.AppendChild(newEntry);
+            }
+
+            int lastTime = producer.NewDuration - cumulateDuration;
+            if (lastTime > 0)
+            {
+                XmlElement newEntry = document.CreateElement("entry");
+                newEntry.SetAttribute("producer", prodId);
+                newEntry.SetAttribute("in", "0");
+                newEntry.SetAttribute("out", (producer.NewDuration - cumulateDuration - 1).ToString());
+                _xmlNode.AppendChild(newEntry);
+            }
+        }
+
+        /// <summary>
+        /// 设置Track0的值
+        /// </summary>
+        /// <param name="inVal"></param>
+        /// <param name="outVal"></param>
+        public void SetTrack0InOut(int inVal, int outVal)
+        {
+            _lstEntrys.First().SetTrack0InOut(inVal, outVal);
+        }
+        #endregion
+    }
+}
