@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using MovieMaker.LogFactory;
 using Xunit;
@@ -48,6 +49,27 @@ namespace MovieMaker.ProjectXmlService.Tests
                 ("//tractor[@id='AudioTrack0']/@out", "249"),
                 ("//tractor[@id='maintractor']/@out", "249"),
                 ("//tractor[@id='interface_tractor']/@out", "249"));
+            Assert.Empty(_log.Entries);
+        }
+
+        [Fact]
+        public void TrimAudioToVideoLength_FractionalGainUnderCommaCulture_TrimsFilters()
+        {
+            string file = TestFiles.Copy("compact.mlt", "<property name=\"gain\">1</property>", "<property name=\"gain\">0.5</property>");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+            try
+            {
+                FrameRateConverterFactory.CreateConverter(_log).TrimAudioToVideoLength(file);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            TestFiles.AssertValues(file,
+                ("//filter[@id='filter1']/@out", "249"),
+                ("//filter[@id='filter2']", null));
             Assert.Empty(_log.Entries);
         }
 

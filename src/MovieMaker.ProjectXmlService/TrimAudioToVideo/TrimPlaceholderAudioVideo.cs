@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using MovieMaker.Common.Utls;
@@ -231,11 +232,11 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
                     string xmlName = xmlNode.Attributes["name"].Value;
                     if (xmlName == "end")
                     {
-                        end = double.Parse(xmlNode.InnerText);
+                        end = double.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
                     }
                     if (xmlName == "gain")
                     {
-                        start = double.Parse(xmlNode.InnerText);
+                        start = double.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
                     }
                 }
 
