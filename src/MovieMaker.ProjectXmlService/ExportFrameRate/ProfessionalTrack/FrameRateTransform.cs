@@ -74,11 +74,11 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
                 transformFrame.Convert();
 
                 xmlDoc.Save(xmlFile);
-                _logger?.Log(LogFactory.LogType.INF, string.Format("Converter Xml Rate to {0} success.", frameRate), null);
+                _logger?.Log(LogFactory.LogType.INFO, string.Format("Converter Xml Rate to {0} success.", frameRate), null);
             }
             catch (Exception ex)
             {
-                _logger?.Log(LogFactory.LogType.ERR, "Converter Xml Rate Fali.", ex);
+                _logger?.Log(LogFactory.LogType.ERROR, "Converter Xml Rate Fali.", ex);
                 return false;
             }
             return true;

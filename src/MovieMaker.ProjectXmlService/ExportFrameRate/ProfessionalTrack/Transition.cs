@@ -64,7 +64,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
             }
             catch (Exception ex)
             {
-                _logger?.Log(LogType.Error,$"FrameRateTransform Transition:[{Id}] Convert Error:{ex.Message}", null);
+                _logger?.Log(LogType.ERROR,$"FrameRateTransform Transition:[{Id}] Convert Error:{ex.Message}", null);
                 throw ex;
             }
         }
