@@ -62,11 +62,11 @@ namespace MovieMaker.ProjectXmlService
 
         }
 
-        private void Replace(int frameRate,bool needCaluateRate)
+        private void Replace(int frameRate,bool needCalculateRate)
         {
-            _profileXml.Replcae();
+            _profileXml.Replace();
 
-            if (needCaluateRate)
+            if (needCalculateRate)
             {
                 double rate = frameRate / 25.0D;
                 _mainTrack.Replace(rate);
@@ -97,13 +97,13 @@ namespace MovieMaker.ProjectXmlService
                 {
                     frameRate = result;
                 }
-                var needCaluateRate= Check(frameRate);
+                var needCalculateRate= Check(frameRate);
                 
                 var document = OpenDocument(xmlFile);
 
                 FindXmlNode(document,frameRate);
 
-                Replace(frameRate, needCaluateRate);
+                Replace(frameRate, needCalculateRate);
 
                 SaveDocument(document, xmlFile);
             }

@@ -51,7 +51,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
             _profileNode = profileNode;
             _frameRate = frameRate;
         }
-        public void Replcae()
+        public void Replace()
         {
             System.Xml.XmlAttribute attrDescription = _profileNode.Attributes["description"];
             //删除文本动画描述属性
@@ -60,10 +60,10 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
                 _profileNode.Attributes.Remove(attrDescription);
             }
             
-            ReplcaeFrameRate();
+            ReplaceFrameRate();
         }
         //更改帧率
-        private void ReplcaeFrameRate()
+        private void ReplaceFrameRate()
         {
             _profileNode.Attributes["frame_rate_num"].Value = _frameRate.ToString();
         }
@@ -395,7 +395,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
                 }
             }
         }
-        //替换<transitON>
+        //替换<transition>
         private void ReplaceTransition(System.Xml.XmlNode node)
         {
             System.Xml.XmlAttribute attrRepeat = node.Attributes["repeat"];

@@ -156,11 +156,11 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
                     }
                     else
                     {
-                        int iWaterFadeIn = Int32.Parse(audio.Fadeout.Filter.Attributes["in"].Value);
-                        iWaterFadeIn = CalcHelper.CalcValue(iWaterFadeIn, _rate);
+                        int iFadeOutIn = Int32.Parse(audio.Fadeout.Filter.Attributes["in"].Value);
+                        iFadeOutIn = CalcHelper.CalcValue(iFadeOutIn, _rate);
                         if (audio.Fadeout.Filter.Attributes["in"] != null)
                         {
-                            audio.Fadeout.Filter.Attributes["in"].Value = iWaterFadeIn.ToString();
+                            audio.Fadeout.Filter.Attributes["in"].Value = iFadeOutIn.ToString();
                         }
                     }
 

@@ -36,7 +36,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
                     XmlNode transitionNode = xmlNode;
                     MainTrackProducerPlaylist clipA = null;
                     MainTrackProducerPlaylist clipB = null;
-                    FinTransitionClipIndex(transitionNode, lstProducerPlaylist, out clipA, out clipB);
+                    FindTransitionClipIndex(transitionNode, lstProducerPlaylist, out clipA, out clipB);
                     int iIn = clipB.NewBeginTime - clipB.RepeatA;
                     int iRepeat = clipB.RepeatA + clipA.RepeatB - 1;
                     int iOut = iIn + iRepeat;
@@ -68,7 +68,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
         /// <param name="trackList"></param>
         /// <param name="clipA"></param>
         /// <param name="clipB"></param>
-        private void FinTransitionClipIndex(XmlNode transition, List<MainTrackProducerPlaylist> trackList, out MainTrackProducerPlaylist clipA, out MainTrackProducerPlaylist clipB)
+        private void FindTransitionClipIndex(XmlNode transition, List<MainTrackProducerPlaylist> trackList, out MainTrackProducerPlaylist clipA, out MainTrackProducerPlaylist clipB)
         {
             clipA = null;
             clipB = null;

@@ -118,7 +118,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
         }
     }
     /// <summary>
-    /// 文字动画音频filte类
+    /// 文字动画音频filter类
     /// </summary>
     internal class AudioFilter
     {

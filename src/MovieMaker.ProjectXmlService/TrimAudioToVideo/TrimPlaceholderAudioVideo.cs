@@ -224,7 +224,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
                 }
                 bool isFadeIn = false;
                 bool isFadeOut = false;
-                bool isVolum = false;
+                bool isVolume = false;
                 double start = -1;
                 double end = -1;
                 foreach (XmlNode xmlNode in node.ChildNodes)
@@ -250,7 +250,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
                 }
                 if (start >= 0 && end == -1)
                 {
-                    isVolum = true;
+                    isVolume = true;
                 }
 
                 TextAnimationAudioXml audioXml = _audio.ProducerPlaylist.Find(t => t.BeginTime == beginTime);
@@ -265,7 +265,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
                     {
                         audioXml.AudioFadeout = filter;
                     }
-                    else if (isVolum)
+                    else if (isVolume)
                     {
                         audioXml.AudioVolume = filter;
                     }
@@ -484,7 +484,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
                         {
                             trackerRemoves.Add(xml);
                         }
-                        DeleteAudioFillter(pp);
+                        DeleteAudioFilter(pp);
                     }
                     else if (beginTime < _maxTime && pp.EndTime > _maxTime)
                     {
@@ -492,7 +492,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
                         int trim = end - pp.EndTime;
                         TrimAudioPlaylist(pp.Playlist, trim);
                         TrimProducer(pp.Producer, trim);
-                        TrimAudioFillter(pp, end);
+                        TrimAudioFilter(pp, end);
                     }
                 }
 
@@ -513,10 +513,10 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
                 {
                     if (node.Attributes["name"].Value == "Out")
                     {
-                        int ouTime = 0;
-                        if (int.TryParse(node.InnerText, out ouTime))
+                        int outTime = 0;
+                        if (int.TryParse(node.InnerText, out outTime))
                         {
-                            node.InnerText = (ouTime + sub).ToString();
+                            node.InnerText = (outTime + sub).ToString();
                         }
                     }
                     if (node.Attributes["name"].Value == "length")
@@ -540,18 +540,18 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
                     && node.Attributes["producer"] != null
                     && node.Attributes["out"] != null)
                 {
-                    int ouTime = 0;
-                    if (!int.TryParse(node.Attributes["out"].Value, out ouTime))
+                    int outTime = 0;
+                    if (!int.TryParse(node.Attributes["out"].Value, out outTime))
                     {
                         break;
                     }
-                    node.Attributes["out"].Value = (ouTime + sub).ToString();
+                    node.Attributes["out"].Value = (outTime + sub).ToString();
                     break;
                 }
             }
         }
 
-        private void DeleteAudioFillter(TextAnimationAudioXml producerPlaylist)
+        private void DeleteAudioFilter(TextAnimationAudioXml producerPlaylist)
         {
             if (producerPlaylist.AudioFadein != null)
             {
@@ -567,7 +567,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
             }
         }
 
-        private void TrimAudioFillter(TextAnimationAudioXml producerPlaylist, int endTime)
+        private void TrimAudioFilter(TextAnimationAudioXml producerPlaylist, int endTime)
         {
             if (producerPlaylist.AudioFadein != null)
             {

@@ -28,31 +28,31 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
         #endregion
 
         #region 子元素
-        private List<PlaylistEntry> _lstEntrys = new List<PlaylistEntry>();
+        private List<PlaylistEntry> _lstEntries = new List<PlaylistEntry>();
         #endregion
 
         #region Repeat关键帧
         /// <summary>
         /// Producer
         /// </summary>
-        public string Producer => _lstEntrys.First().Producer;
+        public string Producer => _lstEntries.First().Producer;
         /// <summary>
         /// 开始帧
         /// </summary>
-        public int RepeatIn => _lstEntrys.First().Repeat;
+        public int RepeatIn => _lstEntries.First().Repeat;
         /// <summary>
         /// 结束帧
         /// </summary>
-        public int RepeatOut => _lstEntrys.Last().Repeat;
+        public int RepeatOut => _lstEntries.Last().Repeat;
 
         /// <summary>
         /// 转换后开始帧
         /// </summary>
-        public int NewRepeatIn => _lstEntrys.First().NewRepeat;
+        public int NewRepeatIn => _lstEntries.First().NewRepeat;
         /// <summary>
         /// 转换后结束帧
         /// </summary>
-        public int NewRepeatOut => _lstEntrys.Last().NewRepeat;
+        public int NewRepeatOut => _lstEntries.Last().NewRepeat;
         #endregion
 
         public Playlist(XmlNode node)
@@ -81,7 +81,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
                 }
                 else if (childNode.Name == "entry")
                 {
-                    _lstEntrys.Add(new PlaylistEntry(childNode));
+                    _lstEntries.Add(new PlaylistEntry(childNode));
                 }
             }
         }
@@ -97,16 +97,16 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
         {
             this.NewBeginTime = newBeginTime;
             {
-                if (_lstEntrys.Count == 1)
+                if (_lstEntries.Count == 1)
                 {
-                    _lstEntrys[0].Convert(producer.NewInVal, producer.NewOutVal, rate);
+                    _lstEntries[0].Convert(producer.NewInVal, producer.NewOutVal, rate);
                 }
-                else if (_lstEntrys.First().Repeat != 0 || _lstEntrys.Last().Repeat != 0)
+                else if (_lstEntries.First().Repeat != 0 || _lstEntries.Last().Repeat != 0)
                 {
-                    if (_lstEntrys.Count == 2)
+                    if (_lstEntries.Count == 2)
                     {
-                        PlaylistEntry first = _lstEntrys[0];
-                        PlaylistEntry last = _lstEntrys[1];
+                        PlaylistEntry first = _lstEntries[0];
+                        PlaylistEntry last = _lstEntries[1];
                         if (first.Repeat != 0)
                         {
                             first.Convert(producer.NewInVal, producer.NewInVal, rate);
@@ -124,11 +124,11 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
                             last.Convert(producer.NewInVal, producer.NewOutVal, rate);
                         }
                     }
-                    else if (_lstEntrys.Count == 3)
+                    else if (_lstEntries.Count == 3)
                     {
-                        PlaylistEntry first = _lstEntrys[0];
-                        PlaylistEntry middle = _lstEntrys[1];
-                        PlaylistEntry last = _lstEntrys[2];
+                        PlaylistEntry first = _lstEntries[0];
+                        PlaylistEntry middle = _lstEntries[1];
+                        PlaylistEntry last = _lstEntries[2];
 
                         first.Convert(producer.NewInVal, producer.NewInVal, rate);
                         middle.Convert(producer.NewInVal, producer.NewOutVal, rate);
@@ -149,7 +149,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
         private void SetAnimationEntry(Producer producer, decimal rate, XmlDocument document)
         {
             //被移除
-            foreach (PlaylistEntry curEntry in _lstEntrys)
+            foreach (PlaylistEntry curEntry in _lstEntries)
             {
                 _xmlNode.RemoveChild(curEntry.XmlNode);
             }
@@ -192,7 +192,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
         /// <param name="outVal"></param>
         public void SetTrack0InOut(int inVal, int outVal)
         {
-            _lstEntrys.First().SetTrack0InOut(inVal, outVal);
+            _lstEntries.First().SetTrack0InOut(inVal, outVal);
         }
         #endregion
     }

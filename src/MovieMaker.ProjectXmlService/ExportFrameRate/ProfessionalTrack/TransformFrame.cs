@@ -26,7 +26,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
         {
             var rate = this._frameRate / decimal.Parse(25d.ToString());
 
-            _profileXml.Replcae();
+            _profileXml.Replace();
 
             var maxTime = 0;
             foreach (var tractor in _tractors)
