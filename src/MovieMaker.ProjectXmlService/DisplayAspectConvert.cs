@@ -22,21 +22,21 @@ namespace MovieMaker.ProjectXmlService
             {
                 XmlDocument document = new XmlDocument();
                 document.Load(xmlFile);
-                int weight = aspectRatioModel.ResolutionWidth;
+                int width = aspectRatioModel.ResolutionWidth;
                 int height = aspectRatioModel.ResolutionHeight;
                 if (videoContent != null)
                 {
                     if (!string.IsNullOrEmpty(videoContent.Width))
                     {
-                        weight = int.Parse(videoContent.Width);
+                        width = int.Parse(videoContent.Width);
                     }
                     if (!string.IsNullOrEmpty(videoContent.Height))
                     {
                         height = int.Parse(videoContent.Height);
                     }
                 }
-                int dar = aspectRatioModel.RatioX;
-                int sar = aspectRatioModel.RatioY;
+                int displayAspectNum = aspectRatioModel.RatioX;
+                int displayAspectDen = aspectRatioModel.RatioY;
 
                 XmlNode node = document.SelectSingleNode("mlt").ChildNodes[0];
 
@@ -45,10 +45,10 @@ namespace MovieMaker.ProjectXmlService
                 {
                     node.Attributes.Remove(attributeDes);
                 }
-                node.Attributes["width"].Value = weight.ToString();
+                node.Attributes["width"].Value = width.ToString();
                 node.Attributes["height"].Value = height.ToString();
-                node.Attributes["display_aspect_num"].Value = dar.ToString();
-                node.Attributes["display_aspect_den"].Value = sar.ToString();
+                node.Attributes["display_aspect_num"].Value = displayAspectNum.ToString();
+                node.Attributes["display_aspect_den"].Value = displayAspectDen.ToString();
                 document.Save(xmlFile);
             }
             catch (Exception ex)

@@ -40,11 +40,11 @@ namespace MovieMaker.ProjectXmlService
         {
             List<MLTXmlNode> lstMltNodes = new List<MLTXmlNode>();
 
-            XmlNode MltNode = document.SelectSingleNode("mlt");
+            XmlNode mltNode = document.SelectSingleNode("mlt");
 
-            for (int i = 0; i < MltNode.ChildNodes.Count; i++)
+            for (int i = 0; i < mltNode.ChildNodes.Count; i++)
             {
-                XmlNode node = MltNode.ChildNodes[i];
+                XmlNode node = mltNode.ChildNodes[i];
                 lstMltNodes.Add(new MLTXmlNode(node));
             }
             return lstMltNodes;

@@ -314,8 +314,8 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
             if (_beginTime != 0)
             {
                 MainTrackProducerPlaylist mainTrack = mainPlaylist.Find(d => d.BeginTime <= _beginTime && d.EndTime >= _beginTime);
-                double bizhi = (double)(mainTrack.EndTime - _beginTime) / mainTrack.Duration;
-                _newBeginTime = (int)(mainTrack.NewEndTime - bizhi * mainTrack.NewDuration);
+                double dRatio = (double)(mainTrack.EndTime - _beginTime) / mainTrack.Duration;
+                _newBeginTime = (int)(mainTrack.NewEndTime - dRatio * mainTrack.NewDuration);
             }
             _newEndTime = _newBeginTime + _newDuration - 1;
 
@@ -366,7 +366,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
         //替换播放列表中<producer>
         private void ReplacePlaylistProducers()
         {
-            int _out_val_accumulate = 0;
+            int out_val_accumulate = 0;
             //编历替换<playlist>中<producer>
             for (int i = 0; i < _playlistProducers.Count; i++)
             {
@@ -384,10 +384,10 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
                     if (node.Attributes["out"] != null)
                     {
                         int out_val = int.Parse(node.Attributes["out"].Value);
-                        _out_val_accumulate += out_val + 1;
+                        out_val_accumulate += out_val + 1;
                         if (i == _playlistProducers.Count - 1)
                         {
-                            int length = _out_val_accumulate - out_val - 1;
+                            int length = out_val_accumulate - out_val - 1;
                             int val = _newOut - length;
                             node.Attributes["out"].Value = val.ToString();
                         }                              
@@ -552,15 +552,15 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
         /// <summary>
         /// 替换
         /// </summary>
-        /// <param name="beginTime">交践开始时间</param>
+        /// <param name="endTime">交践结束时间</param>
         /// <param name="lstProducerPlaylist">playlist的entry数组</param>
         /// <param name="rate">与转帧率的比值</param>
-        public void Replace(int beginTime, List<TextAnimationProducerPlaylist> lstProducerPlaylist, double rate)
+        public void Replace(int endTime, List<TextAnimationProducerPlaylist> lstProducerPlaylist, double rate)
         {
             _rate = rate;
             if (_tractorNode.Attributes["out"] != null)
             {
-                _tractorNode.Attributes["out"].Value = beginTime.ToString();
+                _tractorNode.Attributes["out"].Value = endTime.ToString();
             }
             ReplaceTractorChild(lstProducerPlaylist);
         }

@@ -209,11 +209,11 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
 
             if (_beginTime != 0)
             {
-                MainTrackProducerPlaylist describePlaylist = mainPlaylist.Find(t => t.BeginTime <= _beginTime && t.EndTime >= _beginTime);
-                if (describePlaylist != null)
+                MainTrackProducerPlaylist mainTrack = mainPlaylist.Find(t => t.BeginTime <= _beginTime && t.EndTime >= _beginTime);
+                if (mainTrack != null)
                 {
-                    double dRatio = (double)(describePlaylist.EndTime - _beginTime) / describePlaylist.Duration;
-                    _newBeginTime = (int)(describePlaylist.NewEndTime - dRatio * describePlaylist.NewDuration);
+                    double dRatio = (double)(mainTrack.EndTime - _beginTime) / mainTrack.Duration;
+                    _newBeginTime = (int)(mainTrack.NewEndTime - dRatio * mainTrack.NewDuration);
                 }
             }
             if (entryNode != null)

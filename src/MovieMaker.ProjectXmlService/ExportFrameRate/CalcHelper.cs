@@ -4,9 +4,9 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
 {
     internal class CalcHelper
     {
-        internal static int CalcValue(int in_iValue,double in_dRate)
+        internal static int CalcValue(int value,double rate)
         {
-            return (int)Math.Round(in_iValue * in_dRate,0); 
+            return (int)Math.Round(value * rate,0); 
         }
 
         internal static int CalcRateValue(int val,decimal rate, out decimal realValue)

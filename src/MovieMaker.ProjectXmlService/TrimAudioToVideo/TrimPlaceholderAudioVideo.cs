@@ -19,7 +19,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
         List<TextAnimationAudioTractor> _lstTextAnimation;
         TextAnimationAudioTractor _audio;
         XmlNode _maintractor;
-        XmlNode _interface_tractor;
+        XmlNode _interfaceTractor;
         int _maxTime;
         int _mediaMaxTime;
         int _audioMaxTime;
@@ -67,7 +67,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
 
             _mediaTractor = null;
             _maintractor = null;
-            _interface_tractor = null;
+            _interfaceTractor = null;
             _lstTextAnimation = new List<TextAnimationAudioTractor>();
             _audio = new TextAnimationAudioTractor();
             _xmlFile = xmlFile;
@@ -110,7 +110,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
                     }
                     else if (id == "interface_tractor")
                     {
-                        _interface_tractor = xmlNode;
+                        _interfaceTractor = xmlNode;
                     }
                 }
             }
@@ -130,9 +130,9 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
                     {
                         continue;
                     }
-                    string temp = xmlNode.InnerText.Replace("\\", "/");
-                    string temp2 = Path.Combine(PathUtils.ImagesAppPath, "default.png").Replace("\\", "/");
-                    if (temp != temp2)
+                    string resourcePath = xmlNode.InnerText.Replace("\\", "/");
+                    string placeholderPath = Path.Combine(PathUtils.ImagesAppPath, "default.png").Replace("\\", "/");
+                    if (resourcePath != placeholderPath)
                     {
                         break;
                     }
@@ -360,7 +360,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
 
                 _mediaTractor.Attributes["out"].Value = _maxTime.ToString();
                 _maintractor.Attributes["out"].Value = _maxTime.ToString();
-                _interface_tractor.Attributes["out"].Value = _maxTime.ToString();
+                _interfaceTractor.Attributes["out"].Value = _maxTime.ToString();
             }
         }
 
@@ -371,7 +371,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
                 foreach (TextAnimationAudioTractor textAnimation in _lstTextAnimation)
                 {
                     bool result = false;
-                    List<XmlNode> trackerRemoves = new List<XmlNode>();
+                    List<XmlNode> trackRemoves = new List<XmlNode>();
                     Dictionary<string, XmlNode> dictionary = new Dictionary<string, XmlNode>();
                     foreach (XmlNode node in textAnimation.Tractor.ChildNodes)
                     {
@@ -390,9 +390,9 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
                             _mltNode.RemoveChild(pp.Playlist);
                             _mltNode.RemoveChild(pp.Producer);
                             result = true;
-                            if (dictionary.TryGetValue(pp.ID, out XmlNode tracker))
+                            if (dictionary.TryGetValue(pp.ID, out XmlNode track))
                             {
-                                trackerRemoves.Add(tracker);
+                                trackRemoves.Add(track);
                             }
                         }
                         else if (beginTime < _maxTime && pp.EndTime > _maxTime)
@@ -407,7 +407,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
                     if (result)
                     {
                         textAnimation.Tractor.Attributes["out"].Value = _maxTime.ToString();
-                        foreach (XmlNode node in trackerRemoves)
+                        foreach (XmlNode node in trackRemoves)
                         {
                             textAnimation.Tractor.RemoveChild(node);
                         }
@@ -460,7 +460,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
         {
             if (_audioMaxTime > _maxTime)
             {
-                List<XmlNode> trackerRemoves = new List<XmlNode>();
+                List<XmlNode> trackRemoves = new List<XmlNode>();
 
                 Dictionary<string, XmlNode> dictionary = new Dictionary<string, XmlNode>();
                 foreach (XmlNode node in _audio.Tractor.ChildNodes)
@@ -482,7 +482,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
 
                         if (dictionary.TryGetValue(pp.ID, out XmlNode xml))
                         {
-                            trackerRemoves.Add(xml);
+                            trackRemoves.Add(xml);
                         }
                         DeleteAudioFilter(pp);
                     }
@@ -498,7 +498,7 @@ namespace MovieMaker.ProjectXmlService.TrimAudioToVideo
 
                 _audio.Tractor.Attributes["out"].Value = _maxTime.ToString();
 
-                foreach (XmlNode node in trackerRemoves)
+                foreach (XmlNode node in trackRemoves)
                 {
                     _audio.Tractor.RemoveChild(node);
                 }

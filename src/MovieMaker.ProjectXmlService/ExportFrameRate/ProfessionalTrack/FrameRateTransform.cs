@@ -46,11 +46,11 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
                 List<Producer> lstProducers = new List<Producer>();
                 List<Playlist> lstPlaylists = new List<Playlist>();
                 List<Tractor> lstTractors = new List<Tractor>();
-                XmlNode temNode = xmlDoc.SelectSingleNode("mlt");
+                XmlNode mltNode = xmlDoc.SelectSingleNode("mlt");
                 #region 初始化实体
-                for (int i = 0; i < temNode.ChildNodes.Count; i++)
+                for (int i = 0; i < mltNode.ChildNodes.Count; i++)
                 {
-                    XmlNode entryNode = temNode.ChildNodes[i];
+                    XmlNode entryNode = mltNode.ChildNodes[i];
                     if (entryNode.Name == "profile")
                     {
                         profileEntity = new ProfileXml(entryNode, frameRate);

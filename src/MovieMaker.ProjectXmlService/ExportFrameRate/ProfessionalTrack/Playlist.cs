@@ -10,17 +10,17 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
     {
         private XmlNode _xmlNode;
 
-        //Black
-        private XmlNode _blackLengthXml;
+        //Blank
+        private XmlNode _blankLengthXml;
 
         #region 初始属性
         public string Id { get; private set; }
 
-        public int BlackLength { get; private set; }
+        public int BlankLength { get; private set; }
 
-        public int NewBlackLength { get => NewBeginTime - NewRepeatIn; }
+        public int NewBlankLength { get => NewBeginTime - NewRepeatIn; }
 
-        public int BeginTime { get => BlackLength + RepeatIn; }
+        public int BeginTime { get => BlankLength + RepeatIn; }
         #endregion
 
         #region 转换属性
@@ -73,10 +73,10 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
                 XmlNode childNode = _xmlNode.ChildNodes[i];
                 if (childNode.Name == "blank")
                 {
-                    _blackLengthXml = childNode;
+                    _blankLengthXml = childNode;
                     if (int.TryParse(childNode.Attributes["length"].Value, out int length))
                     {
-                        BlackLength = length;
+                        BlankLength = length;
                     }
                 }
                 else if (childNode.Name == "entry")
@@ -140,9 +140,9 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
                     SetAnimationEntry(producer, rate, document);
                 }
             }
-            if (_blackLengthXml != null && _blackLengthXml.Attributes["length"] != null)
+            if (_blankLengthXml != null && _blankLengthXml.Attributes["length"] != null)
             {
-                _blackLengthXml.Attributes["length"].Value = NewBlackLength.ToString();
+                _blankLengthXml.Attributes["length"].Value = NewBlankLength.ToString();
             }
         }
 

@@ -52,13 +52,13 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
         private void FindBasicInfo()
         {
             Id = _xmlNode.Attributes["id"].Value;
-            if (int.TryParse(_xmlNode.Attributes["in"].Value, out int IN))
+            if (int.TryParse(_xmlNode.Attributes["in"].Value, out int srcIn))
             {
-                SrcIn = IN;
+                SrcIn = srcIn;
             }
-            if (int.TryParse(_xmlNode.Attributes["out"].Value, out int OUT))
+            if (int.TryParse(_xmlNode.Attributes["out"].Value, out int srcOut))
             {
-                SrcOut = OUT;
+                SrcOut = srcOut;
             }
             //子元素
             for (int i = 0; i < _xmlNode.ChildNodes.Count; i++)
@@ -81,17 +81,17 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
                     }
                     else if (attrName == "In")
                     {
-                        if (int.TryParse(childNode.InnerText, out int In))
+                        if (int.TryParse(childNode.InnerText, out int inVal))
                         {
-                            InVal = In;
+                            InVal = inVal;
                             _inXmlNode = childNode;
                         }
                     }
                     else if (attrName == "Out")
                     {
-                        if (int.TryParse(childNode.InnerText, out int Out))
+                        if (int.TryParse(childNode.InnerText, out int outVal))
                         {
-                            OutVal = Out;
+                            OutVal = outVal;
                             _outXmlNode = childNode;
                         }
                     }

@@ -24,19 +24,19 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
         private void FindBasicInfo()
         {
             Id = _xmlNode.Attributes["id"].Value;
-            if (_xmlNode.Attributes["in"] != null && int.TryParse(_xmlNode.Attributes["in"].Value, out int outVal))
+            if (_xmlNode.Attributes["in"] != null && int.TryParse(_xmlNode.Attributes["in"].Value, out int value))
             {
-                this.InVal = outVal;
+                this.InVal = value;
             }
-            if (_xmlNode.Attributes["out"] != null && int.TryParse(_xmlNode.Attributes["out"].Value, out outVal))
+            if (_xmlNode.Attributes["out"] != null && int.TryParse(_xmlNode.Attributes["out"].Value, out value))
             {
-                this.OutVal = outVal;
+                this.OutVal = value;
             }
-            foreach (XmlNode ct in _xmlNode.ChildNodes)
+            foreach (XmlNode child in _xmlNode.ChildNodes)
             {
-                if (ct.Attributes["name"] != null && 
-                    ct.Attributes["name"].Value == "mlt_service" && 
-                    ct.InnerText == "volume")
+                if (child.Attributes["name"] != null && 
+                    child.Attributes["name"].Value == "mlt_service" && 
+                    child.InnerText == "volume")
                 {
                     IsAudio = true;
                     break;

@@ -27,13 +27,13 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
         private void FindBasicInfo()
         {
             Id = _xmlNode.Attributes["id"].Value;
-            if (_xmlNode.Attributes["in"] != null && int.TryParse(_xmlNode.Attributes["in"].Value, out int outVal))
+            if (_xmlNode.Attributes["in"] != null && int.TryParse(_xmlNode.Attributes["in"].Value, out int value))
             {
-                BeginTime = outVal;
+                BeginTime = value;
             }
-            if (_xmlNode.Attributes["out"] != null && int.TryParse(_xmlNode.Attributes["out"].Value, out outVal))
+            if (_xmlNode.Attributes["out"] != null && int.TryParse(_xmlNode.Attributes["out"].Value, out value))
             {
-                EndTime = outVal;
+                EndTime = value;
             }
         }
         public void Convert(Tractor tractor, TrackFilter upFilter, bool isAudio, decimal rate)

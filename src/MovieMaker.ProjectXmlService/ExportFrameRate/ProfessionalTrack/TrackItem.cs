@@ -12,8 +12,8 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
         
         public int BeginTime { get { return _playlist.BeginTime; } }
         public int EndTime { get { return _playlist.BeginTime + _producer.Duration; } }
-        public int BlackLength { get { return _playlist.BlackLength; } }
-        public int NewBlackLength { get { return _playlist.NewBlackLength; } }
+        public int BlankLength { get { return _playlist.BlankLength; } }
+        public int NewBlankLength { get { return _playlist.NewBlankLength; } }
         public Playlist Playlist { get { return _playlist; } }
 
         public int NewBeginTime { get; private set; }

@@ -54,13 +54,13 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
             //属性
             Id = _xmlNode.Attributes["id"].Value;
             
-            if (_xmlNode.Attributes["in"] != null && int.TryParse(_xmlNode.Attributes["in"].Value, out int outVal))
+            if (_xmlNode.Attributes["in"] != null && int.TryParse(_xmlNode.Attributes["in"].Value, out int value))
             {
-                this.BeginTime = outVal;
+                this.BeginTime = value;
             }
-            if (_xmlNode.Attributes["out"] != null && int.TryParse(_xmlNode.Attributes["out"].Value, out outVal))
+            if (_xmlNode.Attributes["out"] != null && int.TryParse(_xmlNode.Attributes["out"].Value, out value))
             {
-                this.EndTime = outVal;
+                this.EndTime = value;
             }
             
             Duration = EndTime - BeginTime;

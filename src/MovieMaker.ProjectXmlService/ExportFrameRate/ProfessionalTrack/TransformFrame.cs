@@ -42,8 +42,8 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
             track0.SetTrack0InOut(0, maxTime);
             var maintractor = _tractors.FirstOrDefault(t => t.Id == "maintractor");
             maintractor.SetTrack0InOut(0, maxTime);
-            var inter = _tractors.FirstOrDefault(t => t.Id == "interface_tractor");
-            inter.SetTrack0InOut(0, maxTime);
+            var interfaceTractor = _tractors.FirstOrDefault(t => t.Id == "interface_tractor");
+            interfaceTractor.SetTrack0InOut(0, maxTime);
         }
         private void ConvertTrackItem(Tractor track, decimal rate)
         {

@@ -34,13 +34,13 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
         private void FindBasicInfo()
         {
             Id = _xmlNode.Attributes["id"].Value;
-            if (_xmlNode.Attributes["in"] != null && int.TryParse(_xmlNode.Attributes["in"].Value, out int outVal))
+            if (_xmlNode.Attributes["in"] != null && int.TryParse(_xmlNode.Attributes["in"].Value, out int value))
             {
-                this.BeginTime = outVal;
+                this.BeginTime = value;
             }
-            if (_xmlNode.Attributes["out"] != null && int.TryParse(_xmlNode.Attributes["out"].Value, out outVal))
+            if (_xmlNode.Attributes["out"] != null && int.TryParse(_xmlNode.Attributes["out"].Value, out value))
             {
-                this.EndTime = outVal;
+                this.EndTime = value;
             }
         }
 
@@ -48,9 +48,9 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
         {
             try
             {
-                var itemB = tractor.TrackItems.FirstOrDefault(t => t.BlackLength == BeginTime);
+                var itemB = tractor.TrackItems.FirstOrDefault(t => t.BlankLength == BeginTime);
                 var itemA = tractor.TrackItems.FirstOrDefault(t => t.EndTime + 1 == itemB.BeginTime);
-                NewBeginTime = itemB.NewBlackLength;
+                NewBeginTime = itemB.NewBlankLength;
                 NewEndTime = (NewBeginTime + itemA.Playlist.NewRepeatOut) + itemB.Playlist.NewRepeatIn -1;
             
                 if (_xmlNode.Attributes["in"] != null)
