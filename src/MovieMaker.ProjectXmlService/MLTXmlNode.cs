@@ -6,7 +6,7 @@ namespace MovieMaker.ProjectXmlService
     {
         public string ID { get; private set; }
         public string Name { get; private set; }
-        public string _producer;
+        private string _producer;
         public string Producer { get { return _producer; } }
         public XmlNode Node { get; set; }
         public MLTXmlNode(XmlNode node)

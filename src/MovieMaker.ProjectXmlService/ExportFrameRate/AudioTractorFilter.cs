@@ -41,7 +41,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
 
             if (In != null && Out != null)
             {
-                _duration = (int)Out - (int)In + 1;
+                _duration = Out - In + 1;
             }
 
             foreach (XmlNode child in filter.ChildNodes)

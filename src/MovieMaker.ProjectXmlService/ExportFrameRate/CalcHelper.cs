@@ -11,8 +11,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
 
         internal static int CalcRateValue(int val,decimal rate, out decimal realValue)
         {
-            decimal ret = val * rate;
-            realValue = ret;
+            realValue = val * rate;
             return (int) realValue;
         }
     }

@@ -48,13 +48,13 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
                     XmlNode filterNode = xmlNode;
                     if (filterNode.Attributes["in"] != null)
                     {
-                        int iIn = Int32.Parse(filterNode.Attributes["in"].Value.ToString());
+                        int iIn = Int32.Parse(filterNode.Attributes["in"].Value);
                         filterNode.Attributes["in"].Value = CalcHelper.CalcValue(iIn, rate).ToString();
                     }
 
                     if (filterNode.Attributes["out"] != null)
                     {
-                        int iOut = Int32.Parse(filterNode.Attributes["out"].Value.ToString());
+                        int iOut = Int32.Parse(filterNode.Attributes["out"].Value);
                         filterNode.Attributes["out"].Value = CalcHelper.CalcValue(iOut, rate).ToString();
                     }
                 }

@@ -17,7 +17,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
 
         #region 基础
         private bool Check(int frameRate)
-            => frameRate == 0 || frameRate == 25 ? false : true;
+            => frameRate != 0 && frameRate != 25;
         #endregion
 
         #region 基础实现

@@ -84,7 +84,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
         /// <param name="rate">帧率比值</param>
         public void Convert(int inVal, int outVal, decimal rate)
         {
-            NewRepeat = CalcHelper.CalcRateValue(Repeat, rate, out decimal dRemByRepeat);
+            NewRepeat = CalcHelper.CalcRateValue(Repeat, rate, out _);
             NewInVal = inVal;
             NewOutVal = outVal;
             NewDuration = NewOutVal - NewInVal;

@@ -135,13 +135,12 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
         {
             //in_out 换算
             int srcDuration = SrcOut - SrcIn;
-            int newDuration;
-            newDuration = CalcHelper.CalcRateValue(srcDuration, rate, out decimal dRemBySrcDuration);
+            int newDuration = CalcHelper.CalcRateValue(srcDuration, rate, out _);
             if(newDuration < 0)
             {
                 newDuration = int.MaxValue -1 ;
             }
-            int newIn = CalcHelper.CalcRateValue(SrcIn, rate, out decimal dRemByIn);
+            int newIn = CalcHelper.CalcRateValue(SrcIn, rate, out _);
             int newOut = newIn + newDuration;
 
             NewSrcIn = newIn;
@@ -164,7 +163,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
                 newDuration += 1;
                 cumulativeError -= 1;
             }
-            newIn = CalcHelper.CalcRateValue(InVal, rate, out decimal dRemByITN);
+            newIn = CalcHelper.CalcRateValue(InVal, rate, out _);
             newOut = newIn + newDuration;
 
             NewInVal = newIn;

@@ -29,7 +29,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
 
         public void Convert(TrackItem upItem, decimal rate, bool isLast, ref decimal cumulativeError)
         {
-            var newStart = CalcHelper.CalcRateValue(BeginTime, rate, out decimal tmpError);
+            var newStart = CalcHelper.CalcRateValue(BeginTime, rate, out _);
             if (upItem != null && upItem.EndTime == BeginTime - 1)
             {
                 newStart = upItem.NewEndTime + 1;

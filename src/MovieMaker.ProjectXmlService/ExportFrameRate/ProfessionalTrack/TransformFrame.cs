@@ -24,7 +24,7 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate.ProfessionalTrack
 
         public void Convert()
         {
-            var rate = this._frameRate / decimal.Parse(25d.ToString());
+            var rate = this._frameRate / 25m;
 
             _profileXml.Replace();
 
