@@ -314,8 +314,15 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
             if (_beginTime != 0)
             {
                 MainTrackProducerPlaylist mainTrack = mainPlaylist.Find(d => d.BeginTime <= _beginTime && d.EndTime >= _beginTime);
-                double dRatio = (double)(mainTrack.EndTime - _beginTime) / mainTrack.Duration;
-                _newBeginTime = (int)(mainTrack.NewEndTime - dRatio * mainTrack.NewDuration);
+                if (mainTrack != null)
+                {
+                    double dRatio = (double)(mainTrack.EndTime - _beginTime) / mainTrack.Duration;
+                    _newBeginTime = (int)(mainTrack.NewEndTime - dRatio * mainTrack.NewDuration);
+                }
+                else
+                {
+                    _newBeginTime = CalcHelper.CalcValue(_beginTime, _rate);
+                }
             }
             _newEndTime = _newBeginTime + _newDuration - 1;
 

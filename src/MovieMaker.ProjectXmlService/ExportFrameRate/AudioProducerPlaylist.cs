@@ -215,6 +215,10 @@ namespace MovieMaker.ProjectXmlService.ExportFrameRate
                     double dRatio = (double)(mainTrack.EndTime - _beginTime) / mainTrack.Duration;
                     _newBeginTime = (int)(mainTrack.NewEndTime - dRatio * mainTrack.NewDuration);
                 }
+                else
+                {
+                    _newBeginTime = CalcHelper.CalcValue(_beginTime, _rate);
+                }
             }
             if (entryNode != null)
             {
